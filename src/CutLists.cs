@@ -14,9 +14,9 @@ public static class CutLists
     {
         foreach (var row in SurfaceTable.Rows(project, result))
         {
-            // Only vertical and horizontal layouts produce cut pieces here. Other kinds are
+            // Only panel and tile layouts produce cut pieces here. Other kinds are
             // skipped.
-            if (row.Kind is not (LayoutKind.VerticalTate or LayoutKind.HorizontalMakuri))
+            if (row.Kind is not (LayoutKind.Panel or LayoutKind.Tile))
             {
                 continue;
             }

@@ -243,12 +243,12 @@ public static class LayoutEngine
                             iPanel, jPanel, rect));
                         continue;
                     }
-                    // A piece is Shaped when its area differs from its bounding box by more than 1
+                    // A piece is Irregular when its area differs from its bounding box by more than 1
                     // %, meaning it is not a plain rectangle. Max(…, 1) keeps tiny boxes from
                     // dividing the test down to nothing.
                     bool irregular = Math.Abs(uSize * vSize - pieceArea) > 1e-2 * Math.Max(uSize * vSize, 1);
                     result.Pieces.Add(new LayoutPiece(
-                        irregular ? PieceKind.Shaped : PieceKind.Cut,
+                        irregular ? PieceKind.Irregular : PieceKind.Cut,
                         tb ? vSize : uSize, tb ? uSize : vSize, pieceArea,
                         iPanel, jPanel, poly));
                 }
@@ -415,7 +415,7 @@ public static class LayoutEngine
         if (m.JointPitchU > 0)
         {
             var xs = JointLayout.Positions(region.Lo, region.Hi, m.JointPitchU,
-                rule.JointModeU);
+                rule.JointModeU, false);
             foreach (double x in xs)
                 foreach (var (a, b) in ClipToRegion(
                              frame.ToWorld(new Pt(x, region.VLo)), frame.ToWorld(new Pt(x, region.VHi)),
@@ -425,7 +425,7 @@ public static class LayoutEngine
         if (m.JointPitchV > 0)
         {
             var ys = JointLayout.Positions(region.VLo, region.VHi, m.JointPitchV,
-                rule.JointModeV);
+                rule.JointModeV, false);
             foreach (double y in ys)
                 foreach (var (a, b) in ClipToRegion(
                              frame.ToWorld(new Pt(region.Lo, y)), frame.ToWorld(new Pt(region.Hi, y)),

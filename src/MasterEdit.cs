@@ -193,14 +193,14 @@ public static class MasterNames
 
     /// <summary>配列と列ずらしの 2 項目を、画面の 1 項目の名前にする。</summary>
     public static string PatternOf(LayoutRule rule) =>
-        rule.Pattern == StaggerPattern.None ? Patterns[0]
+        rule.Pattern == StaggerPattern.Stack ? Patterns[0]
             : rule.StaggerColumns ? Patterns[2] : Patterns[1];
 
     public static void SetPattern(LayoutRule rule, string name)
     {
         var i = Index(Patterns, name);
         // Any unknown name maps to index 0, the plain stack pattern.
-        rule.Pattern = i == 0 ? StaggerPattern.None : StaggerPattern.Brick;
+        rule.Pattern = i == 0 ? StaggerPattern.Stack : StaggerPattern.Running;
         rule.StaggerColumns = i == 2;
     }
 

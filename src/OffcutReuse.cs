@@ -29,12 +29,12 @@ public static class OffcutReuse
 
         // 大きい物から置く（自由矩形から穴を開ける方式は、先に大きい物を
         // 置いた方が残りの矩形が再利用しやすい）。
-        foreach (var (piece, owner, source) in cuts.Where(c => c.Piece.Kind != PieceKind.Pattern)
+        foreach (var (piece, owner, source) in cuts.Where(c => c.Piece.Kind != PieceKind.Full)
                      .OrderByDescending(c => Math.Round(c.Piece.WidthMm) * Math.Round(c.Piece.HeightMm))
                      .ThenByDescending(c => Math.Round(c.Piece.HeightMm))
                      .ThenByDescending(c => Math.Round(c.Piece.WidthMm)))
         {
-            // Rounded to whole mm, like the sort keys. Pattern pieces were filtered out above.
+            // Rounded to whole mm, like the sort keys. Full pieces were filtered out above.
             double w = Math.Round(piece.WidthMm), h = Math.Round(piece.HeightMm);
             bool irregular = piece.Kind == PieceKind.Irregular;
             bool placed = false;

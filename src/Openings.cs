@@ -1,6 +1,3 @@
-using LayoutHelper.Graphics;
-using LayoutHelper.Model;
-
 namespace LayoutHelper.Layout;
 
 /// <summary>開口の矩形（面の外形の左上を原点とした位置と大きさ・mm）。</summary>

@@ -1,6 +1,3 @@
-using LayoutHelper.Documents;
-using LayoutHelper.Model;
-
 namespace LayoutHelper.Layout;
 
 /// <summary>警告（場所つき）。</summary>

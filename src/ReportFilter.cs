@@ -1,5 +1,3 @@
-using LayoutHelper.Vec3;
-
 namespace LayoutHelper.Layout;
 
 /// <summary>姿図の棟・階・区分による絞り込み。絞るのは出力側だけで、棒取りは全体で行う。</summary>
@@ -55,10 +53,10 @@ public sealed class ReportFilter
         ProjectExpansionResult result = new();
         // Lines without a SurfaceId are dropped once any filter is set.
         result.Lines.AddRange(source.Lines.Where(l => l.SurfaceId is { } id && keep.Contains(id)));
-        // The key is a (surface, sheet) pair, so every sheet of a kept surface is kept.
-        foreach ((var (surface, _), LayerExpansion layer) in source.Layers)
+        // The key is a (surface, layer) pair, so every layer of a kept surface is kept.
+        foreach ((var (surface, layerId), LayerExpansion layer) in source.Layers)
         {
-            if (keep.Contains(surface)) result.Layers[(surface, layer.SheetId)] = layer;
+            if (keep.Contains(surface)) result.Layers[(surface, layerId)] = layer;
         }
 
         // 警告と端材は全体で求めているので、そのまま通す。

@@ -1,5 +1,3 @@
-using LayoutHelper.Vec3;
-
 namespace LayoutHelper.Layout;
 
 public static class Sketches

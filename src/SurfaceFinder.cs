@@ -1,5 +1,3 @@
-using LayoutHelper.Vec3;
-
 namespace LayoutHelper.Layout;
 
 /// <summary>開口がどの表面につくかを決め、表面と開口の通し記号を付ける。</summary>

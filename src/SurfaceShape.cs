@@ -1,5 +1,3 @@
-using LayoutHelper.Vec3;
-
 namespace LayoutHelper.Layout;
 
 /// <summary>表面の形を直す操作を、画面から切り離したもの。壊れた入力は何もしない。</summary>

@@ -1,0 +1,7 @@
+namespace LayoutHelper.Layout.Tests;
+
+public class SmokeTests
+{
+    [Fact]
+    public void Builds() => Assert.NotNull(LayoutProject.CreateNew());
+}
