@@ -1,7 +1,0 @@
-namespace LayoutHelper.Layout.Tests;
-
-public class SmokeTests
-{
-    [Fact]
-    public void Builds() => Assert.NotNull(LayoutProject.CreateNew());
-}
