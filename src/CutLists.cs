@@ -14,8 +14,7 @@ public static class CutLists
     {
         foreach (var row in SurfaceTable.Rows(project, result))
         {
-            // Only panel and tile layouts produce cut pieces here. Other kinds are
-            // skipped.
+            // Only panel and tile layouts produce cut pieces here. Other kinds are skipped.
             if (row.Kind is not (LayoutKind.Panel or LayoutKind.Tile))
             {
                 continue;
