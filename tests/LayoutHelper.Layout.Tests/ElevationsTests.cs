@@ -29,16 +29,14 @@ public class ElevationsTests
 
         Assert.Equal([2, 1, 0, 3], Elevations.UnfoldOrder(floor.Outline));   // from the top edge, walking back
         Assert.Equal(["床1 A面", "床1 B面", "床1 C面", "床1 D面"], added.Select(w => w.Name));
-        Assert.Equal([4000, 3000, 4000, 3000], added.Select(w => Math.Round(Extent(w).W, 6)));
-        Assert.All(added, w => Assert.Equal(2400, Extent(w).H, 6));
+        Assert.Equal([4000, 3000, 4000, 3000], added.Select(w => Math.Round(Openings.Extent(w.Outline).W, 6)));
+        Assert.All(added, w => Assert.Equal(2400, Openings.Extent(w.Outline).H, 6));
         Assert.All(added, w => Assert.Equal(("内装", Library.LayoutMaterialId(Library.GypsumBoard)), (w.Category, w.Layers[0].LayoutMaterialId)));
         Assert.Equal([EdgeKind.None, EdgeKind.InsideCorner, EdgeKind.None, EdgeKind.InsideCorner], added[0].EdgeKinds);
         Assert.Equal([7], Assert.Single(project.Drawings).PdfBytes!);
         Assert.Equal(Heights(0, 1, 2, 3), Elevations.CurrentHeights(project, floor));
         Assert.Equal(4, ProjectExpansion.Expand(project).Layers.Count);
     }
-
-    private static (double W, double H) Extent(LayoutSurfaceItem wall) => Openings.Extent(wall.Outline);
 
     [Fact]
     public void Walls_UnfoldAlikeForEitherWindingAndNameTheirCorners()
