@@ -178,7 +178,7 @@ public static class LayoutEngine
                 double bot = shift + iU * pitchU;
                 double right = bot + U + gU / 2;           // 目地の中心線
                 // 区切りは外側の目地の中心に引く
-                double vLineLo = vBot > region.VLo + 0.5 ? Math.Max(vBot - gV / 2, region.VLo) : region.VLo;
+                double vLineLo = vBot - gV > region.VLo + 0.5 ? Math.Max(vBot - gV / 2, region.VLo) : region.VLo;
                 double vLineHi = vBot + pitchV < region.VHi - 0.5 ? Math.Min(vBot + V + gV / 2, region.VHi) : region.VHi;
                 if (clipV1 - clipV0 > Eps
                     && vLineHi - vLineLo > Eps

@@ -89,7 +89,7 @@ public static class LayoutExpansion
             // layout was passed in.
             result.Lines.Add(new LayoutDetailLine
             {
-                SurfaceName = surface!.Name,
+                SurfaceName = Label(surface!),
                 LayerId = layer.Id,
                 LayoutMaterialName = material.Name,
                 Trade = used.Trade,

@@ -1,6 +1,6 @@
 namespace LayoutHelper.Layout;
 
-/// <summary>開口の矩形（面の外形の左上を原点とした位置と大きさ・mm）。</summary>
+/// <summary>開口の矩形（面の外形の左下を原点とした位置と大きさ・mm）。</summary>
 public sealed class OpeningRect
 {
     public double X { get; set; }
@@ -17,7 +17,7 @@ public sealed class OpeningRect
 /// <summary>開口（面の矩形の穴）の作成・編集の規約（言語非依存）。
 ///
 /// ・<see cref="LayoutHoleItem.Rect"/> があれば矩形が正で、外形点は面の外形の
-///   左上を原点に振り直して持つ。
+///   左下を原点に振り直して持つ。
 /// ・図から取った開口（<see cref="LayoutHoleItem.Sketch"/> が空でない）は、図の点に
 ///   戻せるなら図の点として持ち、<see cref="LayoutHoleItem.Rect"/> は持たない。
 /// ・<see cref="RectOf"/> は軸平行の矩形でなければ null を返す。</summary>

@@ -35,7 +35,7 @@ public sealed class PageCalibration
         RotationRad = -Math.Atan2(b.Y - a.Y, b.X - a.X);
         // Normalises the angle so a line drawn right to left gives the same rotation as left to
         // right. Atan2 gives π, negated to −π, then +π yields 0.
-        if (RotationRad > Math.PI / 2) RotationRad -= Math.PI; else if (RotationRad < -Math.PI / 2) RotationRad += Math.PI;
+        if (RotationRad > Math.PI / 2) RotationRad -= Math.PI; else if (RotationRad <= -Math.PI / 2) RotationRad += Math.PI;
     }
 
     /// <summary>
@@ -87,8 +87,8 @@ public sealed class PageCalibration
         // span.
         if (MmPerPointX is not { } sx || MmPerPointY is not { } sy) return null;
         Pt p = Rotate(raw);
-        // Y is negated because PDF y grows upward. Millimetre output treats y as growing downward.
-        return new Pt(p.X * sx, -p.Y * sy);      // osa y obrácená
+        // PDF y grows upward, and so does millimetre y.
+        return new Pt(p.X * sx, p.Y * sy);
     }
 
     public Pt? FromMm(Pt mm)
@@ -96,8 +96,8 @@ public sealed class PageCalibration
         if (MmPerPointX is not { } sx || MmPerPointY is not { } sy) return null;
         // Guards the divisions below. A reference with ActualMm 0 gives a scale of 0.
         if (Math.Abs(sx) < 1e-12 || Math.Abs(sy) < 1e-12) return null;
-        // Exact inverse of ToMm: undo the scale and y flip first, then rotate back.
-        return RotateBack(new Pt(mm.X / sx, -mm.Y / sy));
+        // Exact inverse of ToMm: undo the scale first, then rotate back.
+        return RotateBack(new Pt(mm.X / sx, mm.Y / sy));
     }
 
     /// <summary>Vzdálenost dvou bodů v milimetrech.</summary>

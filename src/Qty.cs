@@ -87,7 +87,7 @@ public readonly record struct Qty
         // A zero divisor gives Zero instead of infinity or NaN, so the quantity silently drops
         // out.
         if (a.IsEmpty || b.IsEmpty || b.Value == 0) return Zero;
-        return new Qty(a.Value / b.Value, Wrap(a, 1) + "/" + WrapRight(b, 1), 1);
+        return new Qty(a.Value / b.Value, Wrap(a, 1) + "/" + WrapRight(b, 0), 1);
     }
     public static Qty operator /(Qty a, double k) => a / Number(k);
 

@@ -11,7 +11,7 @@ public class BeamsTests
         var plan = new Drawing { Name = "天井伏図" };
         plan.Calibration(0).RefX = new ReferenceDimension(new Pt(0, 0), new Pt(1, 0), 1);
         project.Drawings.Add(plan);
-        List<Pt> raw = [new(0, 0), new(6000, 0), new(6000, -4000), new(0, -4000)];
+        List<Pt> raw = [new(0, 0), new(6000, 0), new(6000, 4000), new(0, 4000)];
         LayoutSurfaceItem Add(SurfacePart part, string name)
         {
             var s = new LayoutSurfaceItem { StoreyId = project.Storeys[0].Id, Part = part, Name = name, Category = "天井" };
@@ -27,7 +27,7 @@ public class BeamsTests
     }
 
     private static BeamItem Beam(LayoutProject project, Drawing plan, double x0, double y0, double x1, double y1) =>
-        Beams.Create(project, project.Storeys[0].Id, plan.Id, 0, new Pt(x0, -y0), new Pt(x1, -y1), 400, 300);
+        Beams.Create(project, project.Storeys[0].Id, plan.Id, 0, new Pt(x0, y0), new Pt(x1, y1), 400, 300);
 
     [Fact]
     public void Create_AFreeBeamHasThreeFacesAndCutsItsCeiling()

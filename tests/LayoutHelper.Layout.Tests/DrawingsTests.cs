@@ -31,8 +31,8 @@ public class DrawingsTests
 
         Sketches.Rebuild(project);
 
-        // The square turned upright: 100 pt a side at 50 mm a point, y pointing the other way.
-        Assert.Equal([new(0, 0), new(5000, 0), new(5000, -5000), new(0, -5000)],
+        // The square turned upright: 100 pt a side at 50 mm a point.
+        Assert.Equal([new(0, 0), new(5000, 0), new(5000, 5000), new(0, 5000)],
             room.Outline.Select(p => new Pt(Math.Round(p.X, 6), Math.Round(p.Y, 6))));
         Assert.Equal(4, room.EdgeKinds.Count);
         Assert.Equal(25, Geo.PolygonArea(room.Outline) / 1e6, 6);
@@ -80,6 +80,17 @@ public class DrawingsTests
         Assert.Null(Sketches.ToMm(drawing, wall.Sketch));
         Sketches.Rebuild(project);
         Assert.Equal(Rect(0, 0, 3600, 2400), wall.Outline);
+    }
+
+    [Fact]
+    public void SetHorizontalBy_GivesAVerticalLineOneRotationEitherWay()
+    {
+        var up = new PageCalibration { RefX = new ReferenceDimension(new Pt(100, 100), new Pt(300, 100), 4000) };
+        var down = new PageCalibration { RefX = up.RefX };
+        up.SetHorizontalBy(new Pt(100, 100), new Pt(100, 300));
+        down.SetHorizontalBy(new Pt(100, 300), new Pt(100, 100));
+        Assert.Equal(90, up.RotationDeg, 9);
+        Assert.Equal(up.ToMm(new Pt(150, 200)), down.ToMm(new Pt(150, 200)));
     }
 
     [Fact]

@@ -39,6 +39,32 @@ public class ElevationsTests
     }
 
     [Fact]
+    public void TracedFloor_UnfoldsFromItsTopEdgeWithTheDoorOnTheFloorAndTheBeamAtTheTop()
+    {
+        var project = LayoutProject.CreateNew();
+        var plan = new Drawing { Name = "平面図" };
+        plan.Calibration(1).RefX = new ReferenceDimension(new Pt(100, 100), new Pt(300, 100), 4000);
+        project.Drawings.Add(plan);
+        var floor = Floor(project);
+        Sketches.Record(floor.Sketch, plan.Id, 1, [new(100, 100), new(300, 100), new(300, 250), new(100, 250)]);
+        var ceiling = new LayoutSurfaceItem { StoreyId = floor.StoreyId, Part = SurfacePart.Ceiling, Name = "天井1" };
+        Sketches.Record(ceiling.Sketch, plan.Id, 1, floor.Sketch.Raw);
+        project.Surfaces.Add(ceiling);
+        Sketches.Rebuild(project);
+
+        Assert.Equal(2, Elevations.UnfoldOrder(floor.Outline)[0]);
+        var page = Elevations.Plan(Elevations.Walls(floor.Outline, Heights(0, 1, 2, 3)));
+        var walls = Elevations.Apply(project, floor, page, [], null);
+        var door = Openings.Add(walls[0], Openings.Default(walls[0]))!;
+        Beams.Create(project, floor.StoreyId, plan.Id, 1, new Pt(150, 100), new Pt(250, 100), 400, 300);
+        var cut = Assert.Single(Beams.Cuts(project, walls[2]));   // wall C stands on edge 0
+
+        var toRaw = Openings.ToRaw(project, walls[0].Sketch)!;
+        Assert.Equal(page.Rects[0].Min(p => p.Y), door.Outline.Min(p => toRaw(p)!.Value.Y), 6);
+        Assert.Equal(page.Rects[2].Max(p => p.Y), cut.Outline.Max(p => toRaw(p)!.Value.Y), 6);
+    }
+
+    [Fact]
     public void Walls_UnfoldAlikeForEitherWindingAndNameTheirCorners()
     {
         List<Pt> ccw = Rect(0, 0, 4000, 3000);

@@ -86,6 +86,16 @@ public class LayoutEngineTests
     }
 
     [Fact]
+    public void VerticalJoints_ReachTheBottomEdgeWhenItFallsInAJointGap()
+    {
+        var spec = Board(910, 1200);
+        spec.JointWidth = 10;
+        // Rows from the top: 1200 + 10 + 1200 + 8, so the bottom edge lies in the lower joint gap.
+        var result = LayoutEngine.Run(Surface(1830, 2418), spec, new LayoutRule { BaseV = AxisBaseMode.FromEnd });
+        Assert.Equal(2.418, Q(result, "Lv"), 6);
+    }
+
+    [Fact]
     public void Margins_NarrowTheRegionAndCornerMaterialAddsToThem()
     {
         var rule = new LayoutRule { MarginLeft = 100, MarginRight = 100 };

@@ -25,6 +25,21 @@ public class LayoutExpansionTests
     }
 
     [Fact]
+    public void Lines_BracketAProductDividedByAndNameABlankSurface()
+    {
+        var masters = Library.Create();
+        var board = masters.LayoutMaterial(Library.LayoutMaterialId(Library.GypsumBoard))!;
+        board.Rules[0].BaseExpression = "Lj/A";
+        var surface = new LayoutSurface { Name = " ", Outline = Rect(0, 0, 3600, 2400) };
+
+        var line = LayoutExpansion.Expand(surface, new LayoutLayer { LayoutMaterialId = board.Id }, masters).Lines[0];
+
+        Assert.Equal("(7.2[縦目地]+3.6[横目地])/(3.6*2.4[面])", line.Formula);
+        Assert.Equal(1.25, line.Result, 6);
+        Assert.Equal("面", line.SurfaceName);
+    }
+
+    [Fact]
     public void LayerOverrides_ChangeOnlyThisLayerUntilReset()
     {
         var project = LayoutProject.CreateNew();
