@@ -108,6 +108,7 @@ public static class JointLayout
         // pitch is returned as is.
         if (mode != JointLayoutMode.Equal || pitch < MinPitch) return pitch;
         int segments = Math.Max(1, (int)Math.Ceiling(length / pitch - 1e-9));
+        if (segments > MaxCount) segments = MaxCount;
         return length / segments;
     }
 }

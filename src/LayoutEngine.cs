@@ -360,8 +360,7 @@ public static class LayoutEngine
             g.Count() == 1 ? Qty.Number(g.Key / 1000, null, 3)
                            : Qty.Number(g.Key / 1000, null, 3) * g.Count()))
             .WithComment("ストリップ");
-        // Rolls are packed from the net cut length; the allowance and pattern run are not used
-        // here.
+        // Rolls are packed from the length cut, with the allowance and pattern run.
         int nRoll = PackRolls(result.Strips.Select(s => s.CutLengthMm), m.RollLength, result);
         result.Quantities["Nroll"] = Qty.Number(nRoll, "ロール", 3);
         double lvMeter = result.Joints.Sum(j => j.LengthMm) / 1000;
@@ -943,12 +942,15 @@ public static class LayoutEngine
         public static Region Of(LayoutSurface surface, Frame f, bool transposed, LayoutRule rule)
         {
             var u = surface.Outline.Select(f.ToLocal).ToList();
-            // When transposed, local U is world vertical, so bottom and top margins apply to Lo
-            // and Hi.
-            double mL = transposed ? rule.MarginBottom : rule.MarginLeft;
-            double mR = transposed ? rule.MarginTop : rule.MarginRight;
-            double mB = transposed ? rule.MarginLeft : rule.MarginBottom;
-            double mT = transposed ? rule.MarginRight : rule.MarginTop;
+            // Margins name world sides. Each quarter turn of the angle moves them one local side
+            // on; when transposed, local U is world vertical, so U and V swap their sides.
+            var sides = new[] { rule.MarginLeft, rule.MarginBottom, rule.MarginRight, rule.MarginTop };
+            int k = Math.Abs(rule.AngleDeg % 90) > Eps ? 0 : (int)Mod(Math.Round(rule.AngleDeg / 90), 4);
+            int t = transposed ? 1 : 0;
+            double mL = sides[(k + t) % 4];
+            double mR = sides[(k + t + 2) % 4];
+            double mB = sides[(k + 1 - t) % 4];
+            double mT = sides[(k + 3 - t) % 4];
             return new Region
             {
                 Outline = surface.Outline,

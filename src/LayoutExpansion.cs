@@ -85,11 +85,10 @@ public static class LayoutExpansion
                 continue;
             }
 
-            // The surface is used without a null check, so this line needs a surface even when a
-            // layout was passed in.
+            // A missing surface, allowed when a layout was passed in, is labelled like a blank name.
             result.Lines.Add(new LayoutDetailLine
             {
-                SurfaceName = Label(surface!),
+                SurfaceName = Label(surface),
                 LayerId = layer.Id,
                 LayoutMaterialName = material.Name,
                 Trade = used.Trade,
@@ -109,6 +108,6 @@ public static class LayoutExpansion
         return result;
     }
 
-    private static string Label(LayoutSurface surface)
-        => string.IsNullOrWhiteSpace(surface.Name) ? "面" : surface.Name;
+    private static string Label(LayoutSurface? surface)
+        => string.IsNullOrWhiteSpace(surface?.Name) ? "面" : surface.Name;
 }// LayoutExpansion

@@ -71,8 +71,9 @@ public readonly record struct Qty
     public static Qty operator -(Qty a)
     {
         if (a.IsEmpty) return a;
-        var text = a.Rank == 2 ? "-(" + a.Text + ")" : "-" + a.Text;
-        // A negated sum becomes a bracketed term ranked as a product; other ranks are kept.
+        var text = a.Rank == 2 || a.Text.StartsWith('-') ? "-(" + a.Text + ")" : "-" + a.Text;
+        // A negated sum becomes a bracketed term ranked as a product; other ranks are kept. A text
+        // that already begins with a minus is bracketed too, so "-2" gives "-(-2)".
         return new Qty(-a.Value, text, a.Rank == 2 ? Math.Min(a.Rank, 1) : a.Rank);
     }
     public static Qty operator *(Qty a, Qty b)

@@ -115,6 +115,9 @@ public class LayoutEngineTests
         spec.OutsideCornerWidthMm = 75;
         var corner = LayoutEngine.Run(surface, spec, new LayoutRule());
         Assert.Equal(925, Assert.Single(corner.Pieces).WidthMm, 6);
+        // The corner is a world side: turned 90°, the layout still starts 75 in from the left.
+        var turned = LayoutEngine.Run(surface, spec, new LayoutRule { AngleDeg = 90 });
+        Assert.Equal(75, turned.Pieces.SelectMany(p => p.Shape).Min(p => p.X), 6);
 
         var angled = LayoutEngine.Run(surface, spec, new LayoutRule { AngleDeg = 45 });
         Assert.Contains("斜め張りなので、出隅コーナー材の幅を引いていません", angled.Warnings);

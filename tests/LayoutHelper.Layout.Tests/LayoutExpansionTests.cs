@@ -25,7 +25,7 @@ public class LayoutExpansionTests
     }
 
     [Fact]
-    public void Lines_BracketAProductDividedByAndNameABlankSurface()
+    public void Lines_BracketAProductDividedByAndNameABlankOrMissingSurface()
     {
         var masters = Library.Create();
         var board = masters.LayoutMaterial(Library.LayoutMaterialId(Library.GypsumBoard))!;
@@ -37,6 +37,11 @@ public class LayoutExpansionTests
         Assert.Equal("(7.2[縦目地]+3.6[横目地])/(3.6*2.4[面])", line.Formula);
         Assert.Equal(1.25, line.Result, 6);
         Assert.Equal("面", line.SurfaceName);
+
+        // A layout passed in stands in for a missing surface.
+        var layer = new LayoutLayer { LayoutMaterialId = board.Id };
+        var layout = LayoutExpansion.Layout(surface, layer, board);
+        Assert.Equal("面", LayoutExpansion.Expand(null, layer, masters, layout).Lines[0].SurfaceName);
     }
 
     [Fact]
