@@ -1,37 +1,85 @@
 namespace LayoutHelper.Layout;
 
-/// <summary>警告（場所つき）。</summary>
-public sealed record LayoutWarning(Guid SurfaceId, Guid? LayerId, string Place, string Message)
+/// <summary>プロジェクト全体を本物にして、面の列FIDを振る下ごしらえ。</summary>
+public static class ProjectExpansion
 {
-    /// <summary>警告ダイアログに出す１行。</summary>
-    public string Text => Place + "：" + Message;
-}
-
-/// <summary>プロジェクト展開の結果（部材図に乗る明細・警告・面と層ごとの展開・
-/// 図をまたぐ板の使い回し）。</summary>
-public sealed class ProjectExpansionResult
-{
-    public List<LayoutDetailLine> Lines { get; } = [];
-    /// <summary>警告の文面（警告ダイアログ）</summary>
-    public List<string> Warnings { get; } = [];
-
-    /// <summary>警告の場所つき（上の文面を作る元）。</summary>
-    public List<LayoutWarning> WarningItems { get; } = [];
-
-    /// <summary>警告を１つ積む（文面と場所つきの警告をそろえて入れる）。</summary>
-    public void AddWarning(LayoutWarning warning)
+    /// <summary>
+    /// Surfaces are processed in building, storey, then surface order, and every emitted line gets
+    /// a running Order across the whole project, so the cut list reads in that sequence.
+    /// </summary>
+    public static ProjectExpansionResult Expand(LayoutProject project)
     {
-        // Adding to both lists together keeps Warnings[i] as the text of WarningItems[i]. Adding
-        // to either list directly breaks that pairing.
-        Warnings.Add(warning.Text);
-        WarningItems.Add(warning);
-    }
-    /// <summary>面と層ごとの展開結果。</summary>
-    public Dictionary<(Guid SurfaceId, Guid LayerId), LayerExpansion> Layers { get; } = [];
-    /// <summary>材料ごとに図をまたいで使い回した「切物を取る板」。</summary>
-    public List<OffcutGroup> OffcutGroups { get; } = [];
+        var result = new ProjectExpansionResult();
+        var order = 0;
 
-    /// <summary>面と層の展開結果（なければ null）。</summary>
-    public LayerExpansion? Of(Guid surfaceId, Guid layerId) =>
-        Layers.TryGetValue((surfaceId, layerId), out var r) ? r : null;
+        var storeyOrder = project.OrderedStoreys()
+            .Select((s, i) => (s.Id, i)).ToDictionary(x => x.Id, x => x.i);
+        // Surfaces whose storey is missing sort last via int.MaxValue rather than being dropped;
+        // they still produce lines and get a warning below.
+        var surfaces = project.Surfaces
+            .OrderBy(s => storeyOrder.TryGetValue(s.StoreyId, out var at) ? at : int.MaxValue)
+            .ThenBy(s => s.Order);
+
+        // オフカット再利用は全面の余りを合わせて束ねる。
+        // 付け替える前の一式計算を先に済ませて取っておく。
+        var plan = new Dictionary<(Guid, Guid), LayoutResult>();
+        // The whole-project layout pass must finish before expansion, because offcut groups pool
+        // leftovers from every surface and each later Expand reads its precomputed plan.
+        if (project.Settings.ReuseOffcutsAcrossSurfaces)
+        {
+            var items = new List<OffcutReuse.Item>();
+            foreach (var surface in surfaces)
+            {
+                var engine = Beams.EngineSurface(project, surface);
+                foreach (var layer in surface.Layers)
+                {
+                    var material = project.Masters.LayoutMaterial(layer.LayoutMaterialId);
+                    // Layers whose layout material is not in the masters are skipped here, so they
+                    // have no plan entry and receive the default from GetValueOrDefault below.
+                    if (material == null) continue;
+                    var laid = LayoutExpansion.Layout(
+                        engine, layer, material, project.Settings.FullToleranceMm);
+                    plan[(surface.Id, layer.Id)] = laid;
+                    items.Add(new OffcutReuse.Item(material.Id, material.Name,
+                        CutLists.PlaceName(project, surface), laid));
+                }
+            }
+            result.OffcutGroups.AddRange(OffcutReuse.ShareAcross(items));
+        }
+
+        foreach (var surface in surfaces)
+        {
+            var storey = project.Storey_(surface.StoreyId);
+            var path = project.SurfacePath(surface);
+            if (storey == null)
+                result.AddWarning(new LayoutWarning(surface.Id, null, path, "階がありません"));
+            // A missing storey only warns; the surface is still expanded with null building and
+            // storey ids on its lines.
+            if (surface.Layers.Count == 0) continue;
+
+            var engineSurface = Beams.EngineSurface(project, surface);
+            foreach (var layer in surface.Layers)
+            {
+                var le = LayoutExpansion.Expand(engineSurface, layer,
+                    project.Masters, plan.GetValueOrDefault((surface.Id, layer.Id)),
+                    project.Settings.FullToleranceMm);
+                result.Layers[(surface.Id, layer.Id)] = le;
+
+                foreach (var line in le.Lines)
+                {
+                    line.BuildingId = storey?.BuildingId;
+                    line.StoreyId = storey?.Id;
+                    line.SurfaceId = surface.Id;
+                    // Order keeps increasing across layers and surfaces, so it is unique within
+                    // one result.
+                    line.Order = order++;
+                    result.Lines.Add(line);
+                }
+
+                foreach (var w in le.Warnings)
+                    result.AddWarning(new LayoutWarning(surface.Id, layer.Id, path, w));
+            }
+        }
+        return result;
+    }
 }
