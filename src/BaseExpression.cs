@@ -34,7 +34,7 @@ public static class BaseExpression
     /// <summary>基礎数量の式として書けるかを調べる（図面の入力欄の検査用。値は見ない）。
     /// どの記号も1として試す。記号表にない英字の記号（入力の誤り）はここで見つかる。</summary>
     public static bool Validate(string expression, out string? error)
-        => Validate(expression, LayoutSymbols.All.Select(s => s.Item1), out error);
+        => Validate(expression, LayoutSymbols.All.Select(s => s.Symbol), out error);
 
     /// <summary>使ってよい記号を指定して検査する。</summary>
     public static bool Validate(string expression, IEnumerable<string> allowed, out string? error)

@@ -51,7 +51,7 @@ public static class CutLists
         }
         // The storey prefix is added only with two or more storeys, so a single-storey project
         // shows bare surface names.
-        return project.StoreyLabel(project.Storey_(surface.StoreyId)) + " " + surface.Name;
+        return project.StoreyLabel(project.Storey(surface.StoreyId)) + " " + surface.Name;
     }
 
     /// <summary>
@@ -103,7 +103,7 @@ public static class CutLists
     {
         return Layers(project, result)
             .Select(x => new CutSurfaceBlock(
-                project.StoreyLabel(project.Storey_(x.Surface.StoreyId)),
+                project.StoreyLabel(project.Storey(x.Surface.StoreyId)),
                 x.Surface.Name,
                 x.LayerNumber,
                 x.Material?.Name ?? "（マスタにありません）",
@@ -142,7 +142,7 @@ public static class CutLists
                 var maxY = edges.Max(e => Math.Max(e.Item1.Y, e.Item2.Y));
                 var origin = new Pt(minX, minY);
                 pieces.Add(new IrregularPiece(
-                    project.StoreyLabel(project.Storey_(surface.StoreyId)),
+                    project.StoreyLabel(project.Storey(surface.StoreyId)),
                     surface.Name,
                     layerNumber,
                     material?.Name ?? "（マスタにありません）",

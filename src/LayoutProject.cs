@@ -25,7 +25,7 @@ public sealed class LayoutProject
 
     public Drawing? Drawing(Guid id) => Drawings.FirstOrDefault(d => d.Id == id);
     public BuildingBlock? Building(Guid id) => Buildings.FirstOrDefault(b => b.Id == id);
-    public Storey? Storey_(Guid id) => Storeys.FirstOrDefault(s => s.Id == id);
+    public Storey? Storey(Guid id) => Storeys.FirstOrDefault(s => s.Id == id);
     public LayoutSurfaceItem? Surface(Guid id) => Surfaces.FirstOrDefault(s => s.Id == id);
 
     public BuildingBlock? BuildingOf(Storey storey) => Building(storey.BuildingId);
@@ -48,7 +48,7 @@ public sealed class LayoutProject
 
     public string SurfacePath(LayoutSurfaceItem surface)
     {
-        var storey = Storey_(surface.StoreyId);
+        var storey = Storey(surface.StoreyId);
         var name = string.IsNullOrWhiteSpace(surface.Name) ? "（無名の面）" : surface.Name;
         return storey == null ? name : StoreyLabel(storey) + " " + name;
     }

@@ -49,7 +49,7 @@ public static class ProjectExpansion
 
         foreach (var surface in surfaces)
         {
-            var storey = project.Storey_(surface.StoreyId);
+            var storey = project.Storey(surface.StoreyId);
             var path = project.SurfacePath(surface);
             if (storey == null)
                 result.AddWarning(new LayoutWarning(surface.Id, null, path, "階がありません"));

@@ -30,7 +30,7 @@ public sealed class ReportFilter
     /// <summary>表面がこの絞り込みに入るか。</summary>
     public bool Matches(LayoutProject project, LayoutSurfaceItem surface)
     {
-        Storey? storey = project.Storey_(surface.StoreyId);
+        Storey? storey = project.Storey(surface.StoreyId);
         Guid buildingId = storey?.BuildingId ?? Guid.Empty;
         bool building = Buildings is null
             || Buildings.Contains(project.Building(buildingId) is null ? Guid.Empty : buildingId);
@@ -83,10 +83,10 @@ public sealed class ReportFilter
 
         // The 棟なし entry is added only when some surface actually has no building, so it is never
         // an empty choice.
-        if (project.Surfaces.Any(s => project.Storey_(s.StoreyId) is not { } st
+        if (project.Surfaces.Any(s => project.Storey(s.StoreyId) is not { } st
                 || project.Building(st.BuildingId) is null))
             buildings.Add(new FilterChoice(Guid.Empty, "", NoBuilding));
-        if (project.Surfaces.Any(s => project.Storey_(s.StoreyId) is null))
+        if (project.Surfaces.Any(s => project.Storey(s.StoreyId) is null))
             storeys.Add(new FilterChoice(Guid.Empty, "", NoStorey));
         if (project.Surfaces.Any(s => s.Category.Trim().Length == 0))
             categories.Add(new FilterChoice(Guid.Empty, "", NoCategory));

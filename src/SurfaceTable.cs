@@ -68,7 +68,7 @@ public static class SurfaceTable
 
         foreach (var surface in order)
         {
-            var storey = project.StoreyLabel(project.Storey_(surface.StoreyId));
+            var storey = project.StoreyLabel(project.Storey(surface.StoreyId));
             // Counts every layer, including skipped ones, so the number shown always matches the
             // layer's position in the surface.
             var layerNumber = 0;
