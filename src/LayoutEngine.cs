@@ -1,7 +1,7 @@
 namespace LayoutHelper.Layout;
 
 /// <summary>
-/// 面を割り付ける計算。AX1 section 9.
+/// 面を割り付ける計算。
 /// </summary>
 public static class LayoutEngine
 {
@@ -440,7 +440,7 @@ public static class LayoutEngine
         result.Quantities["Lj"] = result.Quantities["Lv"] + result.Quantities["Lh"];
     }
 
-    // ---------------- 数量（AX1 section 14.2・14.3） ----------------
+    // ---------------- 数量 ----------------
 
     private static void AddCountQuantities(
         LayoutResult result, double coveredMm2, LayoutMaterialSpec m,
@@ -468,7 +468,7 @@ public static class LayoutEngine
             result.Quantities["Ncase"] = result.Quantities["N"] / Qty.Number(m.PiecesPerCase, "入数", 3);
     }
 
-    // ---------------- 面積・入隅・出隅・見切り（47・AX1 section 14.4） ----------------
+    // ---------------- 面積・入隅・出隅・見切り ----------------
 
     private static void AddSurfaceQuantities(
         LayoutSurface surface, LayoutMaterialSpec m, LayoutResult result)
@@ -528,7 +528,7 @@ public static class LayoutEngine
 
     /// <summary>
     /// コーナー材（出隅に差すアルミL字・ジョイナー・役物）の寸法ぶん、
-    /// 壁の割付領域を内側に縮める。壁の端がそのまま角に来て収まる（AX1 41.12）。
+    /// 壁の割付領域を内側に縮める。壁の端がそのまま角に来て収まる。
     /// 斜め張りでは縮めずに警告する。
     /// </summary>
     private static LayoutRule WithCornerMargins(
@@ -606,7 +606,7 @@ public static class LayoutEngine
         return w > 0 && h > 0 && Math.Abs(Geo.PolygonArea(p) - w * h) < 1e-3;
     }
 
-    // ---------------- 基準位置（AX1 section 9.2） ----------------
+    // ---------------- 基準位置 ----------------
 
     /// <summary>
     /// 線分 a–b のうち多角形の外（outsideToo なら内）にかかる部分の長さを、
@@ -715,7 +715,7 @@ public static class LayoutEngine
 
     /// <summary>
     /// 最小寸法を割る端材にならないように基準を選び直す
-    /// （AX1 section 9.3・目地芯を先）。
+    /// （目地芯を先）。
     /// 指定した基準のままの端材が最小寸法を割るときは、振分けの位置を
     /// 試して端を大きくできるときはその位置に変える。避けられない場合は警告だけ出す。
     /// </summary>
