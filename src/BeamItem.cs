@@ -14,9 +14,9 @@ public sealed class BeamItem
     /// <summary>天井の上に置かれた梁（省略時は床の梁）。</summary>
     public Guid? CeilingId { get; set; }
     /// <summary>梁の幅（mm）。</summary>
-    public double WidthMm { get; set; } = 400;
+    public double WidthMm { get; set; } = Beams.DefaultWidthMm;
     /// <summary>梁の高さ（mm）。</summary>
-    public double DepthMm { get; set; } = 300;
+    public double DepthMm { get; set; } = Beams.DefaultDepthMm;
     public bool Free { get; set; } = false;
     public string Memo { get; set; } = "";
     public Sketch Sketch { get; set; } = new();

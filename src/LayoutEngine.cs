@@ -178,8 +178,8 @@ public static class LayoutEngine
                 double bot = shift + iU * pitchU;
                 double right = bot + U + gU / 2;           // 目地の中心線
                 // 区切りは外側の目地の中心に引く
-                double vLineLo = vBot - gV > region.VLo + 0.5 ? Math.Max(vBot - gV / 2, region.VLo) : region.VLo;
-                double vLineHi = vBot + pitchV < region.VHi - 0.5 ? Math.Min(vBot + V + gV / 2, region.VHi) : region.VHi;
+                double vLineLo = vBot - gV > region.VLo + BoundaryTolerance ? Math.Max(vBot - gV / 2, region.VLo) : region.VLo;
+                double vLineHi = vBot + pitchV < region.VHi - BoundaryTolerance ? Math.Min(vBot + V + gV / 2, region.VHi) : region.VHi;
                 if (clipV1 - clipV0 > Eps
                     && vLineHi - vLineLo > Eps
                     && bot + U > region.Lo + Eps                    // 割付枠の左の目地には線が重複する
@@ -312,7 +312,7 @@ public static class LayoutEngine
             double left = phase + i * W;
             double right = left + W;
             // 帯の継ぎ目線（最後の帯の右は面の端なので引かない）
-            if (right > region.Lo + 0.5 && right < region.Hi - 0.5)
+            if (right > region.Lo + BoundaryTolerance && right < region.Hi - BoundaryTolerance)
             {
                 foreach (var (a, b) in ClipToRegion(
                              frame.ToWorld(new Pt(right, region.VLo)),
@@ -351,21 +351,21 @@ public static class LayoutEngine
                     cutRing, Geo.ClipByConvex(surface.Outline, cutRing)));
             }
         }
-        result.Quantities["Ac"] = Qty.Number(netArea / 1e6, "割付面積", 3);   // mm2 → m2
-        result.Quantities["Ns"] = Qty.Number(result.Strips.Count, "ストリップ", 3);
+        result.Quantities["Ac"] = Qty.Number(netArea / 1e6, "割付面積");   // mm2 → m2
+        result.Quantities["Ns"] = Qty.Number(result.Strips.Count, "ストリップ");
         // 同じ切り長はまとめて数える
         var byLen = result.Strips.GroupBy(s => Math.Round(s.CutLengthMm))
                                  .OrderByDescending(g => g.Key);
         result.Quantities["Ls"] = Qty.Sum(byLen.Select(g =>
-            g.Count() == 1 ? Qty.Number(g.Key / 1000, null, 3)
-                           : Qty.Number(g.Key / 1000, null, 3) * g.Count()))
+            g.Count() == 1 ? Qty.Number(g.Key / 1000)
+                           : Qty.Number(g.Key / 1000) * g.Count()))
             .WithComment("ストリップ");
         // Rolls are packed from the length cut, with the allowance and pattern run.
         int nRoll = PackRolls(result.Strips.Select(s => s.CutLengthMm), m.RollLength, result);
-        result.Quantities["Nroll"] = Qty.Number(nRoll, "ロール", 3);
+        result.Quantities["Nroll"] = Qty.Number(nRoll, "ロール");
         double lvMeter = result.Joints.Sum(j => j.LengthMm) / 1000;
-        result.Quantities["Lv"] = Qty.Number(lvMeter, "継ぎ目", 3);
-        result.Quantities["Lh"] = Qty.Number(0, "横目地", 3);
+        result.Quantities["Lv"] = Qty.Number(lvMeter, "継ぎ目");
+        result.Quantities["Lh"] = Qty.Number(0, "横目地");
         result.Quantities["Lj"] = result.Quantities["Lv"];
     }
 
@@ -435,8 +435,8 @@ public static class LayoutEngine
             result.Warnings.Add("目地のピッチが入っていません");
         double lv = result.Joints.Where(j => j.Vertical).Sum(j => j.LengthMm) / 1000;
         double lh = result.Joints.Where(j => !j.Vertical).Sum(j => j.LengthMm) / 1000;
-        result.Quantities["Lv"] = Qty.Number(lv, "縦目地", 3);
-        result.Quantities["Lh"] = Qty.Number(lh, "横目地", 3);
+        result.Quantities["Lv"] = Qty.Number(lv, "縦目地");
+        result.Quantities["Lh"] = Qty.Number(lh, "横目地");
         result.Quantities["Lj"] = result.Quantities["Lv"] + result.Quantities["Lh"];
     }
 
@@ -446,26 +446,26 @@ public static class LayoutEngine
         LayoutResult result, double coveredMm2, LayoutMaterialSpec m,
         string vName, string hName, double sheetW = 0, double sheetH = 0)
     {
-        var nf = Qty.Number(result.FullCount, "定尺", 3);
-        var nc = Qty.Number(result.CutCount, "切物", 3);
+        var nf = Qty.Number(result.FullCount, "定尺");
+        var nc = Qty.Number(result.CutCount, "切物");
         result.Quantities["Nf"] = nf;
         result.Quantities["Nc"] = nc;
         result.Quantities["N"] = nf + nc;
         if (sheetW > 0 && sheetH > 0)
         {
             result.Offcut = OffcutReuse.Plan(result.Pieces, sheetW, sheetH, m.KerfMm);
-            result.Quantities["Nr"] = nf + Qty.Number(result.Offcut.SheetCount, "切物を取る板", 3);
+            result.Quantities["Nr"] = nf + Qty.Number(result.Offcut.SheetCount, "切物を取る板");
         }
-        result.Quantities["Ac"] = Qty.Number(coveredMm2 / 1e6, "割付面積", 3);   // mm2 → m2
+        result.Quantities["Ac"] = Qty.Number(coveredMm2 / 1e6, "割付面積");   // mm2 → m2
         double lvMeter = result.Joints.Where(j => j.Vertical).Sum(j => j.LengthMm) / 1000;
         double lhMeter = result.Joints.Where(j => !j.Vertical).Sum(j => j.LengthMm) / 1000;
-        var qv = Qty.Number(lvMeter, vName, 3);
-        var qh = Qty.Number(lhMeter, hName, 3);
+        var qv = Qty.Number(lvMeter, vName);
+        var qh = Qty.Number(lhMeter, hName);
         result.Quantities["Lv"] = qv;
         result.Quantities["Lh"] = qh;
         result.Quantities["Lj"] = qv + qh;
         if (m.Kind == LayoutKind.Tile && m.PiecesPerCase > 0)
-            result.Quantities["Ncase"] = result.Quantities["N"] / Qty.Number(m.PiecesPerCase, "入数", 3);
+            result.Quantities["Ncase"] = result.Quantities["N"] / Qty.Number(m.PiecesPerCase, "入数");
     }
 
     // ---------------- 面積・入隅・出隅・見切り ----------------
@@ -479,7 +479,7 @@ public static class LayoutEngine
         foreach (var h in surface.Holes)
             area -= AreaQty(h.Outline, NameOf(h.Name, ref n));
         result.Quantities["A"] = area;
-        result.Quantities["Lp"] = Qty.Number(Geo.PolygonPerimeter(surface.Outline) / 1000, "周長", 3);
+        result.Quantities["Lp"] = Qty.Number(Geo.PolygonPerimeter(surface.Outline) / 1000, "周長");
 
         // 開口回りの見切りは、除外の輪郭のうち面の外周にかからない辺だけ
         n = 0;
@@ -487,7 +487,7 @@ public static class LayoutEngine
             name: NameOf(h.Name, ref n),
             runs: h.Outline.Select((p, i) => OpenRuns(p, h.Outline[(i + 1) % h.Outline.Count], new IReadOnlyList<Pt>[] { surface.Outline }, true)).SelectMany(r => r).ToList()
         )).ToList();
-        result.Quantities["Lo"] = Qty.Sum(openings.Select(o => Qty.Number(o.runs.Sum() / 1000, o.name, 3)));
+        result.Quantities["Lo"] = Qty.Sum(openings.Select(o => Qty.Number(o.runs.Sum() / 1000, o.name)));
 
         var holes = surface.Holes.Select(h => h.Outline).ToList();
         foreach (var (kind, nameL, nameN, comment, pieceMm) in new[]
@@ -586,8 +586,8 @@ public static class LayoutEngine
         // Axis-aligned rectangles give their area as width × height, keeping both factors as
         // quantities; any other shape gives the plain polygon area.
         if (IsAxisRect(polygon, out double w, out double h))
-            return (Qty.Number(w / 1000, null, 3) * Qty.Number(h / 1000, null, 3)).WithComment(name);
-        return Qty.Number(Geo.PolygonArea(polygon) / 1e6, name, 3);
+            return (Qty.Number(w / 1000) * Qty.Number(h / 1000)).WithComment(name);
+        return Qty.Number(Geo.PolygonArea(polygon) / 1e6, name);
     }
 
     private static bool IsAxisRect(IReadOnlyList<Pt> p, out double w, out double h)

@@ -25,7 +25,7 @@ public static class LayoutExpansion
     /// 層の訂正を掛けて面に割付けます。
     /// </summary>
     public static LayoutResult Layout(LayoutSurface surface, LayoutLayer layer,
-        LayoutMaterial material, double fullToleranceMm = 2)
+        LayoutMaterial material, double fullToleranceMm = LayoutEngine.DefaultFullToleranceMm)
         => LayoutEngine.Run(surface, layer.EffectiveSpec(material),
             layer.EffectiveRule(material), fullToleranceMm);
 
@@ -38,7 +38,7 @@ public static class LayoutExpansion
     /// <param name="layout">配置。無ければここで割付ける</param>
     /// <param name="fullToleranceMm">割付に渡す許容差（mm）</param>
     public static LayerExpansion Expand(LayoutSurface? surface, LayoutLayer layer,
-        LayoutMasters masters, LayoutResult? layout = null, double fullToleranceMm = 2)
+        LayoutMasters masters, LayoutResult? layout = null, double fullToleranceMm = LayoutEngine.DefaultFullToleranceMm)
     {
         var material = masters.LayoutMaterial(layer.LayoutMaterialId);
         // Nothing is laid out when the material is not found, and the returned result carries only

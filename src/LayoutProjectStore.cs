@@ -73,7 +73,7 @@ public static class LayoutProjectStore
 
         // Checked after parsing, so a newer file first has to deserialize before this version
         // check can refuse it.
-        if (project.FormatVersion > 1)
+        if (project.FormatVersion > LayoutProject.CurrentFormatVersion)
             throw new InvalidDataException("この物件ファイルは新しい版の建築割付ヘルパーで作られています。アプリを更新してから開いてください。");
 
         foreach (var drawing in project.Drawings)

@@ -175,7 +175,7 @@ public static class MasterEdit
 
     public static LayerExpansion Preview(LayoutMasters masters, LayoutMaterial material,
         LayoutSurface? surface = null) =>
-        LayoutExpansion.Expand(surface ?? SampleSurface(), new LayoutLayer { LayoutMaterialId = material.Id }, masters, null, 2);
+        LayoutExpansion.Expand(surface ?? SampleSurface(), new LayoutLayer { LayoutMaterialId = material.Id }, masters);
 }
 
 public static class MasterNames

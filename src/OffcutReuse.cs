@@ -117,7 +117,7 @@ public static class OffcutReuse
                 // Nr is rebuilt from Nf, so Nf must already be set.
                 item.Layout.Quantities["Nr"] =
                     item.Layout.Quantities["Nf"] + Qty.Number(
-                        sheets.Count, "切物を取る板（面をまたぐ）", 3);
+                        sheets.Count, "切物を取る板（面をまたぐ）");
             }
             // Groups with no sheets are left out. The group takes its first member's material
             // name.

@@ -16,7 +16,7 @@ public sealed class ProjectSettings
     /// <summary>
     /// Tolerance in millimetres handed to layout as FullToleranceMm; it defaults to 2.
     /// </summary>
-    public double FullToleranceMm { get; set; } = 2;
+    public double FullToleranceMm { get; set; } = LayoutEngine.DefaultFullToleranceMm;
 
     /// <summary>材料が同じなら、面をまたいでオフカットをつなぐ。</summary>
     public bool ReuseOffcutsAcrossSurfaces { get; set; }
