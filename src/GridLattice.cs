@@ -30,7 +30,7 @@ public static class GridLattice
                     var d = (node - corner).Length;
                     if ((best is null || d < best.Value.Distance) && Inside(node)) best = (node, d);
                 }
-            if (best is { } b2) return b2.At;
+            if (best is { } found) return found.At;
         }
         return origin;
     }

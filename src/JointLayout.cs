@@ -33,9 +33,7 @@ public static class JointLayout
     public static List<double> Positions(double lo, double hi, double pitch, JointLayoutMode mode, bool includeEnds,
         double marginStart = 0, double marginEnd = 0)
     {
-        var (ilo, ihi) = Inset(lo, hi, marginStart, marginEnd);
-        lo = ilo;
-        hi = ihi;
+        (lo, hi) = Inset(lo, hi, marginStart, marginEnd);
         var list = new List<double>();
         double length = hi - lo;
         // A range under 1 mm or a pitch below MinPitch gives no joints at all, even when

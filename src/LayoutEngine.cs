@@ -119,16 +119,16 @@ public static class LayoutEngine
             ? (rule.StaggerMm > 0 ? rule.StaggerMm : pitchU / 2) : 0;
 
         // ブロック設定: 角を基準にしたグリッド原点
-        int surfaceRows = 0;
+        int baseRow = 0;
         if (modeV == AxisBaseMode.Point)
         {
             // In Point mode this finds which row contains the base point, so the grid origin and
             // the stagger count start from that row. The clamp to VHi − 0.5 keeps a base point
             // outside the range from choosing a row beyond it.
-            surfaceRows = (int)Math.Floor(
+            baseRow = (int)Math.Floor(
                 (Math.Clamp(basePt.Y, region.VLo, region.VHi - 0.5) - phaseV) / pitchV);
         }
-        result.GridOrigin = frame.ToWorld(new Pt(phaseU, phaseV + surfaceRows * pitchV));
+        result.GridOrigin = frame.ToWorld(new Pt(phaseU, phaseV + baseRow * pitchV));
         result.GridStepA = frame.ToWorld(new Pt(pitchU, 0));
         result.GridStepB = frame.ToWorld(new Pt(stagger, pitchV));
 
@@ -165,11 +165,11 @@ public static class LayoutEngine
                     new Pt(region.Hi, horizZ),
                     false));
             }
-            // Each row is shifted by its distance from the base row, surfaceRows, times the
+            // Each row is shifted by its distance from the base row, baseRow, times the
             // stagger, reduced modulo the pitch. The row holding the base point therefore keeps
             // the unshifted phase. Example: pitch 610, stagger 305, two rows away gives 610 mod
             // 610 = 0.
-            double shift = phaseU + (stagger > 0 ? Mod((jV - surfaceRows) * stagger, pitchU) : 0);
+            double shift = phaseU + (stagger > 0 ? Mod((jV - baseRow) * stagger, pitchU) : 0);
 
             int iMin = (int)Math.Floor((region.Lo - shift) / pitchU) - 1;
             int iMax = (int)Math.Ceiling((region.Hi - shift) / pitchU) + 1;

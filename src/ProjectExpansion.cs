@@ -60,12 +60,12 @@ public static class ProjectExpansion
             var engineSurface = Beams.EngineSurface(project, surface);
             foreach (var layer in surface.Layers)
             {
-                var le = LayoutExpansion.Expand(engineSurface, layer,
+                var expansion = LayoutExpansion.Expand(engineSurface, layer,
                     project.Masters, plan.GetValueOrDefault((surface.Id, layer.Id)),
                     project.Settings.FullToleranceMm);
-                result.Layers[(surface.Id, layer.Id)] = le;
+                result.Layers[(surface.Id, layer.Id)] = expansion;
 
-                foreach (var line in le.Lines)
+                foreach (var line in expansion.Lines)
                 {
                     line.BuildingId = storey?.BuildingId;
                     line.StoreyId = storey?.Id;
@@ -76,7 +76,7 @@ public static class ProjectExpansion
                     result.Lines.Add(line);
                 }
 
-                foreach (var w in le.Warnings)
+                foreach (var w in expansion.Warnings)
                     result.AddWarning(new LayoutWarning(surface.Id, layer.Id, path, w));
             }
         }

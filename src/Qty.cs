@@ -74,7 +74,7 @@ public readonly record struct Qty
         var text = a.Rank == 2 || a.Text.StartsWith('-') ? "-(" + a.Text + ")" : "-" + a.Text;
         // A negated sum becomes a bracketed term ranked as a product; other ranks are kept. A text
         // that already begins with a minus is bracketed too, so "-2" gives "-(-2)".
-        return new Qty(-a.Value, text, a.Rank == 2 ? Math.Min(a.Rank, 1) : a.Rank);
+        return new Qty(-a.Value, text, a.Rank == 2 ? 1 : a.Rank);
     }
     public static Qty operator *(Qty a, Qty b)
     {

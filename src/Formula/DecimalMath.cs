@@ -29,11 +29,10 @@ public static class DecimalMath
         {
             // A double estimate gets Newton's method close to the root at once, so few iterations
             // are needed.
-            var downgrade = (double)x;
-            var downgradeRoot = Math.Sqrt(downgrade);
+            var root = Math.Sqrt((double)x);
             // Falls back to x / 2 when the double root is not finite or not positive.
-            guess = double.IsFinite(downgradeRoot) && downgradeRoot > 0d
-                ? (decimal)downgradeRoot
+            guess = double.IsFinite(root) && root > 0d
+                ? (decimal)root
                 : x / 2m;
         }
         catch (OverflowException)
