@@ -58,9 +58,7 @@ public static class JointLayout
 
             case JointLayoutMode.Equal:
             {
-                // Столько отрезков, чтобы шаг не превышал указанный.
-                int segments = Math.Max(1, (int)Math.Ceiling(length / pitch - 1e-9));
-                if (segments > MaxCount) segments = MaxCount;
+                int segments = EqualSegments(length, pitch);
                 double step = length / segments;
                 for (int i = 1; i < segments; i++)
                     list.Add(lo + step * i);
@@ -105,8 +103,13 @@ public static class JointLayout
         // Outside Equal mode, or when Positions makes no joints because of the pitch, the given
         // pitch is returned as is.
         if (mode != JointLayoutMode.Equal || pitch < MinPitch) return pitch;
+        return length / EqualSegments(length, pitch);
+    }
+
+    /// <summary>Столько отрезков, чтобы шаг не превышал указанный, но не больше <see cref="MaxCount"/>.</summary>
+    private static int EqualSegments(double length, double pitch)
+    {
         int segments = Math.Max(1, (int)Math.Ceiling(length / pitch - 1e-9));
-        if (segments > MaxCount) segments = MaxCount;
-        return length / segments;
+        return Math.Min(segments, MaxCount);
     }
 }
